@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+using Plugin.Permissions.Abstractions;
+using Xamvvm;
+
+namespace LanveTro.App.Services
+{
+    public interface ILocationPermissionService
+    {
+        /// <summary>
+        /// Takes the page model so the request can be shown from that page.
+        /// </summary>
+        Task<PermissionStatus> AskForLocationServicePermision(BasePageModel basePageModel);
+    }
+}

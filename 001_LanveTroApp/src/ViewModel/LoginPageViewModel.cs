@@ -1,0 +1,81 @@
+using LanveTro.App.Helpers;
+using System.Windows.Input;
+using Xamarin.Forms;
+using Xamvvm;
+using System;
+using LanveTro.App.Security;
+using LanveTro.App.ViewModel.Partial;
+
+namespace LanveTro.App.ViewModel
+{
+    public class LoginPageViewModel : BasePageModel
+    {
+        private readonly IConfig _config;
+        private readonly ICredentialStore _cs;
+        private readonly IFirebaseConnect _firebaseConnect;
+        private readonly IMessagingCenter _mc;
+
+        public LoginPageViewModel(
+            IFirebaseConnect firebaseConnect,
+            IConfig config,
+            IMessagingCenter mc,
+            ICredentialStore cs)
+        {
+            _firebaseConnect = firebaseConnect;
+            _config = config;
+            _mc = mc;
+            _cs = cs;
+        }
+
+        public ICommand Continue
+        {
+            get
+            {
+                return new Command(
+                    o =>
+                    {
+                        // Skipping is remembered in settings before the main page replaces this
+                        // one.
+                        _config.Settings.AddOrUpdateValue("LoginSkipped", true);
+                        var masterDetailPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
+                        Application.Current.MainPage = masterDetailPage;
+                    }
+                );
+            }
+        }
+
+        public string PageTitle => "Login";
+
+        public string Version => _config.Version.Trim();
+
+        /// <summary>
+        /// True when no version was stored yet, or the stored one differs from the running build.
+        /// </summary>
+        public bool NewVersionInstalled => _config.Version != _config.Settings.GetValueOrDefault("CurrentAppVersion", "");
+
+        public override void OnAppearing()
+        {
+            // Subscribing on every appearance relies on MessagingCenter keying on subscriber and
+            // message, so no duplicate handler is added.
+            _mc.Subscribe<LoginComponentViewModel>(this, "loginChanged", _ =>
+                {
+                    // A login change that left no credentials keeps this page shown.
+                    if ( _cs.HasCredentials())
+                    {
+                        // The version is stored only after a real login, so skipping keeps
+                        // NewVersionInstalled true.
+                        _config.Settings.AddOrUpdateValue("CurrentAppVersion", _config.Version);
+                        var masterDetailPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
+                        Application.Current.MainPage = masterDetailPage;
+                    }
+                });
+
+            base.OnAppearing();
+        }
+
+        public void TrackGA()
+        {
+            _firebaseConnect.SendEvent("Login");
+        }
+    }
+}
