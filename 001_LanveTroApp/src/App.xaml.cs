@@ -133,12 +133,12 @@ namespace LanveTro.App
             if ((store.HasCredentials() || skipLogin) && !needUpdate)
             {
                 var page = this.GetPageFromCache<MasterPageViewModel>();
-                this.MainPage = page as Page;
+                this.MainPage = page as Xamarin.Forms.Page;
             }
             else
             {
                 var page = this.GetPageFromCache<LoginPageViewModel>();
-                this.MainPage = page as Page;
+                this.MainPage = page as Xamarin.Forms.Page;
             }
         }
         /// <summary>

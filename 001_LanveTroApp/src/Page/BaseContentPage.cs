@@ -29,6 +29,8 @@ namespace LanveTro.App.Page
             ToolbarItems.Add(ti);
         }
 
+        public Xamarin.Forms.View BorderContent { get => Content; set => Content = value; }
+
         protected void SubscribeEvents()
         {
             // Unsubscribes first, so an override starts each appearing without earlier

@@ -26,6 +26,10 @@ namespace LanveTro.App.Page
                 // The push is animated except on UWP.
                 await Navigation.PushAsync(pageHelper.GetPageAndUpdateVM(), Device.RuntimePlatform != "UWP");
             });
+            _mc.Subscribe<NonAssortmentArticleDetailPageViewModel, MessageCenterNavHelper<ArticlesPageViewModel>>(this, "navArticles", async (vm, pageHelper) =>
+            {
+                await Navigation.PushAsync(pageHelper.GetPageAndUpdateVM(), Device.RuntimePlatform != "UWP");
+            });
         }
 
         protected override void OnAppearing()

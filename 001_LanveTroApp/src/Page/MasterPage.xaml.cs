@@ -48,6 +48,7 @@ namespace LanveTro.App.Page
             // Only switches to the brands tab; BrandsPage itself pushes the articles page on the
             // same message.
             mc.Subscribe<ArticleDetailPageViewModel, MessageCenterNavHelper<ArticlesPageViewModel>>(this, "navArticles", (vm, page) => NavigateToVM(typeof(BrandsPageViewModel)));
+            mc.Subscribe<NonAssortmentArticleDetailPageViewModel, MessageCenterNavHelper<ArticlesPageViewModel>>(this, "navArticles", (vm, page) => NavigateToVM(typeof(BrandsPageViewModel)));
 
             #endregion
         }

@@ -5,6 +5,7 @@ using LanveTro.App.Helpers;
 using LanveTro.App.Model;
 using LanveTro.App.ViewModel;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using Xamarin.Forms.Xaml;
 using Xamvvm;
 using ZXing.Mobile;

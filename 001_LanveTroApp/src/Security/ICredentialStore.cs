@@ -21,6 +21,7 @@ namespace LanveTro.App.Security
 		bool CanOrder { get; }
 		bool CanRequestOrder { get; }
 
+        bool HasCredentials();
         void SaveCredentials(string userName, short indexNumber, string password);
 		/// <summary>
 		/// The rights are passed in as a single string, while Rights returns them as a sequence.

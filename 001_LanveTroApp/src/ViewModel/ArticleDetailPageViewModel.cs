@@ -13,6 +13,7 @@ using LanveTro.App.Security;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamvvm;
+using Device = LanveTro.App.Model.Device;
 
 namespace LanveTro.App.ViewModel
 {

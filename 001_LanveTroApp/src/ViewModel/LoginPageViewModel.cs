@@ -37,6 +37,7 @@ namespace LanveTro.App.ViewModel
                         // Skipping is remembered in settings before the main page replaces this
                         // one.
                         _config.Settings.AddOrUpdateValue("LoginSkipped", true);
+                        _config.Settings.AddOrUpdateValue("CurrentAppVersion", _config.Version);
                         var masterDetailPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
                         Application.Current.MainPage = masterDetailPage;
                     }
@@ -62,8 +63,8 @@ namespace LanveTro.App.ViewModel
                     // A login change that left no credentials keeps this page shown.
                     if ( _cs.HasCredentials())
                     {
-                        // The version is stored only after a real login, so skipping keeps
-                        // NewVersionInstalled true.
+                        // The version is stored after a login as after a skip, so the next start
+                        // shows the login page only after a version change.
                         _config.Settings.AddOrUpdateValue("CurrentAppVersion", _config.Version);
                         var masterDetailPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
                         Application.Current.MainPage = masterDetailPage;

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamvvm;
+using Device = LanveTro.App.Model.Device;
 using static LanveTro.App.Helpers.ExtensionMethods;
 
 namespace LanveTro.App.ViewModel
@@ -229,9 +230,9 @@ namespace LanveTro.App.ViewModel
             // the popup was opened with.
             Article.ItemImage = await _articleService.GetItemImage(Article.BrandCode, Article.SupplierNumber);
             Article.ProductStatus = FullArticle.Result.ProductStatus;
-            // ProductStatus is a flag set; any overlap with StopByFabrikant marks the part
+            // ProductStatus is a flag set; any overlap with DiscontinuedBySupplier marks the part
             // discontinued.
-            ArticleDiscontinuedBySupplier = (Article.ProductStatus & ProductStatus.StopByFabrikant) > 0;
+            ArticleDiscontinuedBySupplier = (Article.ProductStatus & ProductStatus.DiscontinuedBySupplier) > 0;
 
             DevicesForPicker = new List<string>();
             OnPropertyChanged(nameof(DevicesForPicker));

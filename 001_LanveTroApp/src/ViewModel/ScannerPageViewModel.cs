@@ -6,6 +6,7 @@ namespace LanveTro.App.ViewModel
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Xamarin.Forms;
+    using Device = Xamarin.Forms.Device;
     using Xamvvm;
     using ZXing;
 

@@ -1,0 +1,8 @@
+namespace LanveTro.App.Model
+{
+    public class Brand
+    {
+        public string Code { get; set; }
+        public string Name { get; set; }
+    }
+}
