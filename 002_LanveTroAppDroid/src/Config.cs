@@ -7,6 +7,7 @@ using Android.Widget;
 using LanveTro.App.Helpers;
 using Plugin.Settings.Abstractions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LanveTro.App.Droid.Config))]
 namespace LanveTro.App.Droid
 {
     public class Config : ConfigBase, IConfig

@@ -8,6 +8,7 @@ using Android.Content;
 using Java.Security;
 using LanveTro.App.Security;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LanveTro.App.Droid.CredentialStore))]
 namespace LanveTro.App.Droid
 {
     /// <summary>
@@ -129,6 +130,14 @@ namespace LanveTro.App.Droid
         /// `right` is stored unchanged. It must be a comma-separated list, because CheckRight
         /// compares each entry exactly and case-sensitively.
         /// </summary>
+        /// <summary>
+        /// Credentials count as stored once a user name and a password that decrypts under it are saved.
+        /// </summary>
+        public bool HasCredentials()
+        {
+            return this.Username != null && this.Password != null;
+        }
+
         public void SaveToken(string token, DateTime expireDate, string right)
         {
             var prefs = Android.App.Application.Context.GetSharedPreferences("LanveTro", FileCreationMode.Private);

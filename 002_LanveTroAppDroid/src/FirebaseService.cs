@@ -7,6 +7,7 @@ using Android.App;
 using System.Collections.Generic;
 using LanveTro.App.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LanveTro.App.Droid.FirebaseService))]
 namespace LanveTro.App.Droid
 {
     public class FirebaseService : IFirebaseService
