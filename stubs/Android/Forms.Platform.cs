@@ -214,6 +214,7 @@ namespace Xamarin.Forms.Platform.Android
                 Console.WriteLine($"[screen] prompt \"{prompt.Title}\": {prompt.Message}");
                 Dialogs.Add(prompt);
             });
+            application.NavigationProxy.Inner = new RootNavigation(application);
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))
@@ -301,6 +302,21 @@ namespace Xamarin.Forms.Platform.Android
                 Hide(page);
             Show(current);
         }
+    }
+
+    /// <summary>
+    /// The navigation above the pages: as on Android, it holds the main page as its one page.
+    /// </summary>
+    class RootNavigation : NavigationProxy
+    {
+        readonly Application _application;
+
+        public RootNavigation(Application application)
+        {
+            _application = application;
+        }
+
+        protected override IReadOnlyList<Page> GetNavigationStack() => new[] { _application.MainPage };
     }
 
     class SystemResourcesProvider : ISystemResourcesProvider

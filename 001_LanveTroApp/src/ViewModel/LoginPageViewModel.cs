@@ -74,6 +74,15 @@ namespace LanveTro.App.ViewModel
             base.OnAppearing();
         }
 
+        /// <summary>
+        /// Once the login page is gone, a login elsewhere (the Account tab) must not replace the main page.
+        /// </summary>
+        public override void OnDisappearing()
+        {
+            _mc.Unsubscribe<LoginComponentViewModel>(this, "loginChanged");
+            base.OnDisappearing();
+        }
+
         public void TrackGA()
         {
             _firebaseConnect.SendEvent("Login");
