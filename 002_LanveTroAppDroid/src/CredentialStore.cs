@@ -127,10 +127,6 @@ namespace LanveTro.App.Droid
         }
 
         /// <summary>
-        /// `right` is stored unchanged. It must be a comma-separated list, because CheckRight
-        /// compares each entry exactly and case-sensitively.
-        /// </summary>
-        /// <summary>
         /// Credentials count as stored once a user name and a password that decrypts under it are saved.
         /// </summary>
         public bool HasCredentials()
@@ -138,6 +134,10 @@ namespace LanveTro.App.Droid
             return this.Username != null && this.Password != null;
         }
 
+        /// <summary>
+        /// `right` is stored unchanged. It must be a comma-separated list, because CheckRight
+        /// compares each entry exactly and case-sensitively.
+        /// </summary>
         public void SaveToken(string token, DateTime expireDate, string right)
         {
             var prefs = Android.App.Application.Context.GetSharedPreferences("LanveTro", FileCreationMode.Private);

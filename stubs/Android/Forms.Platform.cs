@@ -91,7 +91,10 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : AView
+    /// <summary>
+    /// A renderer whose element is shown by one native control, made when the element is set.
+    /// </summary>
+    public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : AView
     {
         protected ViewRenderer(Context context) : base(context)
         {
@@ -99,10 +102,16 @@ namespace Xamarin.Forms.Platform.Android
 
         public TNativeView Control { get; private set; }
 
-        protected void SetNativeControl(TNativeView control)
+        protected abstract TNativeView CreateNativeControl();
+
+        protected override void OnElementChanged(ElementChangedEventArgs<TView> e)
         {
-            Control = control;
-            AddView(control);
+            base.OnElementChanged(e);
+            if (e.NewElement != null && Control == null)
+            {
+                Control = CreateNativeControl();
+                AddView(Control);
+            }
         }
     }
 
@@ -112,12 +121,7 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Picker> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null && Control == null)
-                SetNativeControl(new EditText(Context));
-        }
+        protected override EditText CreateNativeControl() => new EditText(Context);
     }
 
     public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
@@ -126,12 +130,7 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null && Control == null)
-                SetNativeControl(new global::Android.Webkit.WebView(Context));
-        }
+        protected override global::Android.Webkit.WebView CreateNativeControl() => new global::Android.Webkit.WebView(Context);
     }
 
     /// <summary>
