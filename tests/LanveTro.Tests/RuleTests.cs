@@ -38,6 +38,14 @@ namespace LanveTro.Tests
         }
 
         [Fact]
+        public void ALoginMarkedForCartMigrationTellsTheWebshopCartOnTheAccountTab()
+        {
+            using var s = LoggedIn("654321", "1", "kijken01");
+            s.SelectTab(3);
+            Assert.Equal("WEB-88213", s.Alert("Conversie winkelwagen").Message);
+        }
+
+        [Fact]
         public void AVersionChangeShowsTheLoginPageDespiteStoredCredentials()
         {
             string device;
