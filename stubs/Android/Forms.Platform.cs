@@ -282,7 +282,7 @@ namespace Xamarin.Forms.Platform.Android
             Hooked.Add(page, null);
             if (page is NavigationPage navigation)
             {
-                navigation.Pushed += (sender, e) => Update(navigation, navigation.Navigation.NavigationStack.Take(navigation.Navigation.NavigationStack.Count - 1));
+                navigation.Pushed += (sender, e) => Update(navigation, navigation.Navigation.NavigationStack);
                 navigation.Popped += (sender, e) => Update(navigation, new[] { e.Page });
                 navigation.PoppedToRoot += (sender, e) => Update(navigation, ((PoppedToRootEventArgs)e).PoppedPages);
             }
