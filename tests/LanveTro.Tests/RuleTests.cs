@@ -170,6 +170,30 @@ namespace LanveTro.Tests
         }
 
         [Fact]
+        public void ARefusedReferenceKeepsTheTotalsAndACorrectedReferencePlacesTheOrder()
+        {
+            using var s = new AppSession();
+            AppSession.AddToServerCart("100200", 6);
+            var order = OpenOrderPage(s);
+            var vm = (OrderDetailPageViewModel)order.BindingContext;
+            var reference = order.FindByName<Entry>("orderReferenceEntry");
+            var totals = (vm.TotalGross, vm.TotalCustomer);
+            Assert.True(totals.TotalGross > 0);
+
+            s.Type(reference, "x");
+            s.Type(reference, "");
+            s.Click(order, "Bestellen");
+            s.Settle();
+            Assert.Empty(s.Store.Orders);
+            Assert.Equal(totals, (vm.TotalGross, vm.TotalCustomer));
+
+            s.Type(reference, "Werkbon 42");
+            s.Click(order, "Bestellen");
+            s.Answer("De order is besteld.", true);
+            Assert.Equal(("Werkbon 42", 6), (s.Store.Orders.Single().OrderReference, s.Store.Orders.Single().Lines.Single().Quantity));
+        }
+
+        [Fact]
         public void ARefusedOrderShowsTheFailureAlertAndLeavesNoOrder()
         {
             using var s = new AppSession();

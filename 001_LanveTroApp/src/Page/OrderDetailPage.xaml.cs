@@ -69,12 +69,14 @@ namespace LanveTro.App.Page
             });
 
             // The order is sent only when both reference fields pass. Otherwise nothing is sent,
-            // and the red labels show which field fails.
+            // the red labels show which field fails and the next tap may order again.
             _mc.Subscribe<ViewModel.OrderDetailPageViewModel>(this, "Validate",
                 async vm =>
                 {
                     if (_orderRefBehavior.IsValid && _orderExtraRefBehavior.IsValid)
                         await vm.SendOrder();
+                    else
+                        vm.IsOrdering = false;
                 }
             );
         }

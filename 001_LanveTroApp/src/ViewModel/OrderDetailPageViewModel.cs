@@ -208,16 +208,13 @@ namespace LanveTro.App.ViewModel
         public ICommand SendOrderCommand => new Command(
             () =>
             {
-                // Guards against double taps; IsOrdering is reset only at the end of SendOrder, so
-                // a send that never reaches that line leaves ordering blocked.
+                // Guards against double taps; IsOrdering is reset at the end of SendOrder, or by the
+                // page when its validation refuses the references.
                 if (IsOrdering) return;
 
                 IsOrdering = true;
                 // Only sends the "Validate" message; the posting itself happens in SendOrder.
                 _mc.Send(this, "Validate");
-
-                _shoppingCart.Result.ShoppingCartItems.Clear(); //ook lokaal
-                OnPropertyChangedShoppingCartItems();
             });
 
         public List<ShoppingCartItem> ShoppingCartItems =>
@@ -280,6 +277,8 @@ namespace LanveTro.App.ViewModel
                 // The cart is cleared only after the server accepts the order; on failure it stays
                 // as it is so the user can retry.
                 await _shopCartRepo.Clear();
+                _shoppingCart.Result.ShoppingCartItems.Clear(); //ook lokaal
+                OnPropertyChangedShoppingCartItems();
                 _mc.Send(this, "OrderPlaced");
             }
             else
