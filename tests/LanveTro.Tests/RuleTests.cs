@@ -99,6 +99,35 @@ namespace LanveTro.Tests
         }
 
         [Fact]
+        public void AQuantityTypedInTheOriginalOpenedFromItsRevisionReachesOnlyThatPopup()
+        {
+            using var s = LoggedIn();
+            var first = OpenArticle(s, "100300");
+            s.Click(first, "Toevoegen aan bestellijst");
+            s.Wait(() => ((ArticleDetailPageViewModel)first.BindingContext).ShoppingCartItem?.Quantity == 1, "the line");
+            s.Click(first, "Revisie-artikel");
+            var revision = s.Popup<ArticleDetailPage>();
+            s.Wait(() => ((ArticleDetailPageViewModel)revision.BindingContext).FullArticle.IsCompleted, "the revision");
+            s.Click(revision, "Origineel artikel");
+            s.Wait(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 3, "the original");
+            var original = s.Popup<ArticleDetailPage>();
+            s.Wait(() => ((ArticleDetailPageViewModel)original.BindingContext).ShoppingCartItem != null, "the original's line");
+            s.Settle();
+            var amount = original.FindByName<Entry>("ItemAmount");
+
+            s.Type(amount, "3");
+            s.Wait(() => AppSession.ServerCart().SequenceEqual(new[] { ("100300", 3) }), "3 in the cart");
+            s.Settle();
+            Assert.Equal(new[] { ("100300", 3) }, AppSession.ServerCart());
+
+            const string message = "De bestelhoeveelheid moet een waarde hebben van minimaal 1 en maximaal 9999.";
+            s.Type(amount, "0");
+            s.Alert("Artikel bestellen");
+            s.Settle();
+            Assert.Single(Xamarin.Forms.Platform.Android.Platform.Dialogs.OfType<Xamarin.Forms.Internals.AlertArguments>(), a => a.Message == message);
+        }
+
+        [Fact]
         public void ArticleDetailOpensAnotherDeviceTheRevisionAndTheWebsiteAndOffersALoginWhenLoggedOut()
         {
             using (var s = LoggedIn())

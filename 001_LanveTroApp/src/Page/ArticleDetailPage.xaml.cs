@@ -25,11 +25,11 @@ namespace LanveTro.App.Page
         protected override void OnAppearing()
         {
             // Paired with the Unsubscribe in OnDisappearing, so quantity alerts only appear while
-            // this popup is visible.
+            // this popup is visible, and only those of its own view model.
             _mc.Subscribe<ArticleDetailPageViewModel, string>(this, "ItemQuantityMessage", async (sender, text) =>
             {
                 await DisplayAlert("Artikel bestellen", text, "Sluit");
-            });
+            }, (ArticleDetailPageViewModel)BindingContext);
             base.OnAppearing();
             SetImageHeight();
         }

@@ -371,9 +371,11 @@ namespace LanveTro.App.ViewModel
                  Init();
              });
 
+            // Only the quantity of the popup bound to this view model; popups below it stay appeared.
             _mc.Subscribe<ArticleDetailPage>(this, "ItemQuantityUnfocused", async sender =>
             {
-                await SetItemQuantityCommand();
+                if (sender.BindingContext == this)
+                    await SetItemQuantityCommand();
             });
 
             base.OnAppearing();
