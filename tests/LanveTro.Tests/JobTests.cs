@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using LanveTro.App.Model;
 using LanveTro.App.Page;
+using LanveTro.App.Repository;
 using LanveTro.App.Security;
 using LanveTro.App.UIElement;
 using LanveTro.App.ViewModel;
@@ -233,10 +234,18 @@ namespace LanveTro.Tests
                 bar.OnSearchButtonPressed();
             });
             var list = AppSession.Find<CommandList>(search);
-            s.Wait(() => list.ItemsSource != null, "the results");
+            var vm = (SearchPageViewModel)search.BindingContext;
+            s.Wait(() => list.ItemsSource != null && !vm.IsSearching, "the results");
             var groups = list.ItemsSource.Cast<ArticleGroup>().ToList();
             Assert.Equal(new[] { "Service artikelen (1)", "Bridania artikelen (2)" }, groups.Select(g => g.LongName));
             Assert.Equal(new[] { "900100" }, groups[0].Select(a => a.ArticleNumber));
+            s.Do(() =>
+            {
+                bar.Text = "deurrubber & lamp";
+                bar.OnSearchButtonPressed();
+            });
+            s.Wait(() => !vm.IsSearching, "the second results");
+            Assert.Equal(new[] { "Service artikelen (0)", "Bridania artikelen (0)" }, list.ItemsSource.Cast<ArticleGroup>().Select(g => g.LongName));
 
             s.Tap(list, groups[1][0]);
             Assert.Equal(groups[1][0].ArticleNumber, ((ArticleDetailPageViewModel)s.Popup<ArticleDetailPage>().BindingContext).Article.ArticleNumber);
@@ -259,6 +268,10 @@ namespace LanveTro.Tests
             s.Click(popup, "+");
             s.Wait(() => vm.ItemQuantity == 1, "the cart line");
             Assert.Equal(new[] { ("100200", 1) }, AppSession.ServerCart());
+            s.Click(popup, "-");
+            s.Wait(() => vm.ShoppingCartItem == null, "the removal");
+            Assert.Equal((0, "0"), (vm.ItemQuantity, popup.FindByName<Entry>("ItemAmount").Text));
+            Assert.Empty(AppSession.ServerCart());
             s.Click(popup, "Bekijk artikel");
             Assert.Equal("100200", ((ArticleDetailPageViewModel)s.Top<ArticleDetailPage>(1).BindingContext).Article.ArticleNumber);
             s.Run(async () => { await s.Tab(1).PopAsync(); return 0; });
@@ -266,6 +279,7 @@ namespace LanveTro.Tests
             s.Do(() => scanner.RaiseScanResult(new ZXing.Result("1234", null, null, ZXing.BarcodeFormat.EAN_13)));
             var notFound = (ScannerPopupPageViewModel)s.Popup<ScannerPopupPage>().BindingContext;
             s.Wait(() => notFound.NotFound, "not found");
+            Assert.False(AppSession.Find<ActivityIndicator>(s.Popup<ScannerPopupPage>()).IsRunning);
             Assert.True(AppSession.IsShown(AppSession.Find<Label>(s.Popup<ScannerPopupPage>(), l => l.Text?.StartsWith("Er is geen artikel") == true)));
         }
 
@@ -275,12 +289,16 @@ namespace LanveTro.Tests
             using var s = new AppSession();
             AppSession.AddToServerCart("100200", 2);
             AppSession.AddToServerCart("100230", 1);
+            var offTheMainThread = false;
+            MessagingCenter.Subscribe<ShoppingCartRepository>(s, "shoppingCartUpdated", _ => offTheMainThread |= Xamarin.Forms.Device.IsInvokeRequired);
             s.LogIn(Application.Current.MainPage, "123456", "1", "welkom01");
             s.Wait(() => Application.Current.MainPage is MasterPage);
             s.SelectTab(1);
             var page = s.Top<ShoppingCartPage>(1);
             var vm = (ShoppingCartPageViewModel)page.BindingContext;
             s.Wait(() => vm.ShoppingCartItems?.Count == 2, "the cart");
+            s.Settle();
+            Assert.False(offTheMainThread, "the cart list changed off the main thread");
             Assert.Equal(("Nettoprijs:", 21.21m), (vm.ShoppingCartItems[0].PriceHeader, vm.ShoppingCartItems[0].Price));
             Assert.Equal((56.10m, 47.69m), (vm.TotalGross, vm.TotalCustomer));
             Assert.Equal("Bestellen (2)", s.Tab(1).Title);

@@ -237,6 +237,23 @@ namespace LanveTro.Tests
         }
 
         [Fact]
+        public void AnOrderPostThatFailsShowsTheFailureAlertAndLetsTheNextTapOrder()
+        {
+            using var s = new AppSession();
+            AppSession.AddToServerCart("100200", 1);
+            var order = OpenOrderPage(s);
+            var vm = (OrderDetailPageViewModel)order.BindingContext;
+            // A token that the server no longer knows, as after its restart: the post is answered 401.
+            DependencyService.Get<ICredentialStore>().SaveToken("onbekend", DateTime.Now.AddHours(1), "Bestellen,Condities");
+
+            s.Type(order.FindByName<Entry>("orderReferenceEntry"), "Werkbon 8");
+            s.Click(order, "Bestellen");
+            s.Answer("Er is iets misgegaan. De order is NIET besteld.", true);
+            Assert.False(vm.IsOrdering);
+            Assert.Empty(s.Store.Orders);
+        }
+
+        [Fact]
         public void CountersAreSortedByDistanceAfterTheCentralOneOnceThePositionIsKnown()
         {
             using var s = LoggedIn();
@@ -295,6 +312,7 @@ namespace LanveTro.Tests
         public void CartRefreshMergesTheServersChangesIntoTheSameCart()
         {
             using var s = LoggedIn();
+            s.Settle(); // the cart tab's own first load
             var repository = ConfigBase.Container.Resolve<IShoppingCartRepository>();
             var cart = repository.ShoppingCart;
 

@@ -27,8 +27,9 @@ namespace LanveTro.App.Behavior
         {
             var entry = (Entry)sender;
 
-            // MaxLength defaults to 0, so until it is set every non-empty text is rejected.
-            if (entry.Text.Length > MaxLength)
+            // MaxLength defaults to 0, so until it is set every non-empty text is rejected. Null
+            // text, as when a binding clears the entry, passes.
+            if (entry.Text?.Length > MaxLength)
             {
                 // Unhooked while the old text is restored, so that the reset does not raise this
                 // handler again.

@@ -7,9 +7,9 @@ using System.Threading.Tasks;
 namespace LanveTro.App.Helpers
 {
     /// <summary>
-    /// Watches a task for bindings. When the task ends it raises, in this order, IsSuccessfullyCompleted and
-    /// Result (or IsFaulted, ErrorMessage and HasErrorMessage), then IsCompleted and IsNotCompleted. A task that
-    /// has already ended when it is handed in raises nothing.
+    /// Watches a task for bindings. When the task ends it raises, in this order, IsCompleted and IsNotCompleted,
+    /// then IsSuccessfullyCompleted and Result (or IsFaulted, ErrorMessage and HasErrorMessage). A task that has
+    /// already ended when it is handed in raises nothing.
     /// </summary>
     public class NotifyTaskCompletion<TResult> : INotifyPropertyChanged
     {
@@ -59,7 +59,7 @@ namespace LanveTro.App.Helpers
             var names = task.IsFaulted
                 ? new[] { nameof(IsFaulted), nameof(ErrorMessage), nameof(HasErrorMessage) }
                 : task.IsCanceled ? new string[0] : new[] { nameof(IsSuccessfullyCompleted), nameof(Result) };
-            foreach (var name in names.Concat(new[] { nameof(IsCompleted), nameof(IsNotCompleted) }))
+            foreach (var name in new[] { nameof(IsCompleted), nameof(IsNotCompleted) }.Concat(names))
             {
                 OnPropertyChanged(name);
             }

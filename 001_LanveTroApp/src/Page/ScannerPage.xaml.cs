@@ -57,16 +57,8 @@ namespace LanveTro.App.Page
             VM.TrackGA();
             base.OnAppearing();
 
-            Zxing.OnScanResult += result =>
-            {
-                // Continuous scanning keeps raising results, so only the first one while no popup
-                // is open goes to the view model.
-                if (!popUpIsOpen)
-                {
-                    VM.ScanCommand.Execute(result);
-                    popUpIsOpen = true; 
-                }
-            };
+            // Removed again in OnDisappearing, so each appearance has one handler.
+            Zxing.OnScanResult += Zxing_OnScanResult;
 
             Subscribe();
             Device.BeginInvokeOnMainThread(() => 
@@ -101,8 +93,20 @@ namespace LanveTro.App.Page
         {
             // Stopping scanning here also ends the autofocus timer on its next tick.
             Unsubscribe();
+            Zxing.OnScanResult -= Zxing_OnScanResult;
             Zxing.IsScanning = false;
             base.OnDisappearing();
+        }
+
+        void Zxing_OnScanResult(ZXing.Result result)
+        {
+            // Continuous scanning keeps raising results, so only the first one while no popup
+            // is open goes to the view model.
+            if (!popUpIsOpen)
+            {
+                VM.ScanCommand.Execute(result);
+                popUpIsOpen = true; 
+            }
         }
 
 

@@ -29,11 +29,11 @@ namespace LanveTro.App.UIElement
 		}
 
 		/// <summary>
-		/// CanExecute receives the event args, while Execute receives only the tapped item.
+		/// CanExecute and Execute both receive the tapped item.
 		/// </summary>
 		public void OnItemTapped(object sender, ItemTappedEventArgs e)
 		{
-			if (e.Item != null && ItemClickCommand != null && ItemClickCommand.CanExecute(e))
+			if (e.Item != null && ItemClickCommand != null && ItemClickCommand.CanExecute(e.Item))
 			{
 				CommandAndReset(e.Item);
 			}

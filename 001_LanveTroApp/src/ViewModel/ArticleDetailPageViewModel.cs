@@ -489,9 +489,9 @@ namespace LanveTro.App.ViewModel
             await this.PopAllPopupAsync();
         }
 
-        private void SetAllowDevice()
+        private async void SetAllowDevice()
         {
-            Task.Delay(100);
+            await Task.Delay(100);
 
             _allowNavigateToDevice = true;
         }
@@ -500,6 +500,9 @@ namespace LanveTro.App.ViewModel
         {
             if (e.PropertyName == "IsSuccessfullyCompleted")
             {
+                // A retriever that a newer one has replaced is ignored; the sender is null when
+                // the handler is called directly.
+                if (sender != null && sender != ShoppingCartItemRetriever) return;
                 ShoppingCartItemRetriever.PropertyChanged -= ShoppingCartItem_PropertyChanged;
                 // The result can be null, and then InCart becomes false.
                 ShoppingCartItem = ShoppingCartItemRetriever.Result;

@@ -165,7 +165,8 @@ namespace LanveTro.App.ViewModel
 
         private void Devices_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "IsSuccessfullyCompleted")
+            // A load that a newer one has replaced is ignored.
+            if (e.PropertyName == "IsSuccessfullyCompleted" && sender == Devices)
             {
                 // Kinds and ShowPicker are bound to the UI, so they are updated on the main
                 // thread.

@@ -148,14 +148,14 @@ namespace LanveTro.App.ViewModel
         // Google Analytics
         private void TryTrackGA()
         {
-            // Either call may run first; one that finds no device or no pending request leaves
-            // doTrack set so the other call sends the event.
+            // Either call may run first; one that finds no device leaves doTrack set so that
+            // setting the device sends the event.
             if (Device != null && doTrack)
             {
                 _firebaseConnect.SendEvent("Storingscodes", new string[] { "BrandCode", Device.BrandCode, "DeviceName", Device.Name });
                 doTrack = false;
             }
-            else
+            else if (Device == null)
                 doTrack = true;
         }
     }

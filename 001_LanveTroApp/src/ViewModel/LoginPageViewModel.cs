@@ -56,8 +56,9 @@ namespace LanveTro.App.ViewModel
 
         public override void OnAppearing()
         {
-            // Subscribing on every appearance relies on MessagingCenter keying on subscriber and
-            // message, so no duplicate handler is added.
+            // MessagingCenter adds a handler on every Subscribe, so the one of an earlier appearance
+            // is removed first.
+            _mc.Unsubscribe<LoginComponentViewModel>(this, "loginChanged");
             _mc.Subscribe<LoginComponentViewModel>(this, "loginChanged", _ =>
                 {
                     // A login change that left no credentials keeps this page shown.

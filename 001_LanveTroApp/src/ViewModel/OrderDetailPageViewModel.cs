@@ -191,9 +191,9 @@ namespace LanveTro.App.ViewModel
             get => Dates?.FirstOrDefault(p => p.Selected);
             set
             {
-                // Without a loaded cart the selection is ignored and Dates keeps its previous
-                // flags.
-                if (_shoppingCart?.Result == null) return;
+                // Without a loaded cart, or when the picker clears its selection, the selection is
+                // ignored and Dates keeps its previous flags.
+                if (_shoppingCart?.Result == null || value == null) return;
 
                 foreach (var pickerDate in Dates)
                 {
@@ -221,12 +221,11 @@ namespace LanveTro.App.ViewModel
             _shoppingCart?.Result?.ShoppingCartItems ?? new List<ShoppingCartItem>();
 
         /// <summary>
-        /// Items without an article are skipped here, while TotalGross dereferences Article on
-        /// every item.
+        /// Items without an article are skipped in both totals.
         /// </summary>
         public decimal TotalCustomer => ShoppingCartItems.Where(item => item.Article != null).Sum(i => i.Quantity * i.Article.CustomerPrice);
 
-        public decimal TotalGross => ShoppingCartItems.Sum(i => i.Quantity * i.Article.GrossPrice);
+        public decimal TotalGross => ShoppingCartItems.Where(item => item.Article != null).Sum(i => i.Quantity * i.Article.GrossPrice);
 
         public async Task NavigateToHome()
         {
@@ -245,8 +244,8 @@ namespace LanveTro.App.ViewModel
         {
             ErrorMessage = null;
             // Deferred query: it runs each time it is enumerated, and each run writes the order
-            // reference into the article's SupplierNumber.
-            var articlesInCart = ShoppingCartItems.Select(i =>
+            // reference into the article's SupplierNumber. Items without an article are skipped.
+            var articlesInCart = ShoppingCartItems.Where(i => i.Article != null).Select(i =>
             {
                 var a = i.Article;
                 a.SupplierNumber = _shoppingCart.Result.OrderReference;
@@ -320,9 +319,9 @@ namespace LanveTro.App.ViewModel
             }
             else
             {
-                // With no code on the cart, address "001" is the default; Single throws when that
-                // code is missing or occurs more than once.
-                SelectedAddress = DeliveryAddresses.Single(d => d.Code == "001");
+                // With no code on the cart, address "001" is the default; the first one when it
+                // occurs more than once, none when it is missing.
+                SelectedAddress = DeliveryAddresses.FirstOrDefault(d => d.Code == "001");
             }
         }
 
@@ -398,10 +397,20 @@ namespace LanveTro.App.ViewModel
             OnPropertyChanged(nameof(TotalCustomer));
         }
 
+        /// <summary>
+        /// A post that fails, for example without a connection, counts as not placed.
+        /// </summary>
         private async Task<bool> SendOrder(ShoppingCart cart)
         {
-            await _auth.TryLoginIfExpired();
-            return await _orderService.PostAsync(cart);
+            try
+            {
+                await _auth.TryLoginIfExpired();
+                return await _orderService.PostAsync(cart);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         private void ShoppingCart_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -153,7 +153,8 @@ namespace LanveTro.App.ViewModel
         /// </summary>
         private void RegionalWarehouses_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != nameof(NotifyRegionalWarehouses.IsSuccessfullyCompleted))
+            // A load that a newer one has replaced is ignored.
+            if (e.PropertyName != nameof(NotifyRegionalWarehouses.IsSuccessfullyCompleted) || sender != NotifyRegionalWarehouses)
                 return;
 
             NotifyRegionalWarehouses.PropertyChanged -= RegionalWarehouses_PropertyChanged;

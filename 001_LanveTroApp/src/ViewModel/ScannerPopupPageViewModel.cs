@@ -38,8 +38,8 @@ namespace LanveTro.App.ViewModel
         private readonly IShoppingCartRepository _shopCartRepo;
 
         /// <summary>
-        /// Replaced by a new retriever on every lookup, so a late result from an older retriever
-        /// still writes into whichever retriever is current when its handler runs.
+        /// Replaced by a new retriever on every lookup; a late result from an older retriever is
+        /// ignored, so only the current one sets the cart item.
         /// </summary>
         private NotifyTaskCompletion<ShoppingCartItem> ShoppingCartItemRetriever;
 
@@ -73,8 +73,8 @@ namespace LanveTro.App.ViewModel
             //subscribe to the messagebus when popup is shown. Needed to simulate a viewmodel first load
             _mc.Subscribe<Repository.ShoppingCartRepository>(this, "shoppingCartUpdated", (sender) =>
             {
-                // Reloads the cart item after any cart change. This assumes Article has already
-                // resolved to a non-null result, otherwise Article.Result throws.
+                // Reloads the cart item after any cart change, once the code has been found.
+                if (Article?.Result == null) return;
                 ShoppingCartItemRetriever = new NotifyTaskCompletion<ShoppingCartItem>(
                     _shopCartRepo.GetShoppingCartItem(Article.Result.ArticleNumber));
                 ShoppingCartItemRetriever.PropertyChanged += ShoppingCartItem_PropertyChanged;
@@ -299,10 +299,12 @@ namespace LanveTro.App.ViewModel
 
                     Article = new NotifyTaskCompletion<Article>(SearchArticle(Code));
                     Article.PropertyChanged += SearchArticle_PropertyChanged;
-                    // This handler stays attached and runs on every PropertyChanged of the task,
-                    // including before Result is set. Each run starts a new cart retrieval.
+                    // This handler stays attached and runs on every PropertyChanged of the task.
+                    // Each run with a found article starts a new cart retrieval; a code that
+                    // matches nothing leaves the not-found state.
                     Article.PropertyChanged += (e, a) =>
                     {
+                        if (Article.Result == null) return;
                         ShoppingCartItemRetriever = new NotifyTaskCompletion<ShoppingCartItem>(
                             _shopCartRepo.GetShoppingCartItem(Article.Result.ArticleNumber));
                         ShoppingCartItemRetriever.PropertyChanged += ShoppingCartItem_PropertyChanged;
@@ -325,14 +327,20 @@ namespace LanveTro.App.ViewModel
             // retrievals leave the previous quantity in place.
             if (e.PropertyName == "IsSuccessfullyCompleted")
             {
+                // A retriever that a newer one has replaced is ignored; the sender is null when
+                // the handler is called directly.
+                if (sender != null && sender != ShoppingCartItemRetriever) return;
                 ShoppingCartItemRetriever.PropertyChanged -= ShoppingCartItem_PropertyChanged;
 
                 ShoppingCartItem = ShoppingCartItemRetriever.Result;
-                // When the article is not in the cart, ItemQuantity keeps its previous value
-                // instead of resetting to 0.
+                // When the article is not in the cart, ItemQuantity is 0.
                 if (ShoppingCartItem != null)
                 {
                     ItemQuantity = ShoppingCartItem.Quantity;
+                }
+                else
+                {
+                    ItemQuantity = 0;
                 }
 
                 OnPropertyChanged("ShoppingCartItem");

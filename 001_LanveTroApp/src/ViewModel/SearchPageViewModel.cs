@@ -212,6 +212,8 @@ namespace LanveTro.App.ViewModel
 
         private void Articles_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
+            // A search that a newer one has replaced shows nothing and leaves the busy flag to it.
+            if (sender != Articles) return;
             // Always produces both groups, service articles first, even when one of them is empty,
             // so the header counts can read 0.
             if (e.PropertyName == "IsSuccessfullyCompleted")

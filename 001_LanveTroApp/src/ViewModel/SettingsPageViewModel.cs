@@ -268,8 +268,10 @@ namespace LanveTro.App.ViewModel
         private void LoadShoppingCart()
         {
             // Wraps the repository's current cart in a completed task; no new fetch happens here.
+            // A completed task raises nothing, so the address is raised here.
             ShoppingCart = new NotifyTaskCompletion<ShoppingCart>(Task.FromResult(_shopCartRepo.ShoppingCart));
             ShoppingCart.PropertyChanged += ShoppingCart_PropertyChanged;
+            OnPropertyChanged(nameof(EmailAddress));
         }
 
         /// <summary>

@@ -43,12 +43,9 @@ namespace LanveTro.App.ViewModel
             ShowMovingToShoppingCartBridaniaNL = false;
 
 #pragma warning disable CS4014
-            // Init runs on a background task without waiting, so the item list is null until it
-            // starts; ShowLogo and totals handle null.
-            Task.Run(async () =>
-            {
-                await Init();
-            });
+            // Init starts on this (the main) thread without waiting, so the cart lines arrive after
+            // the constructor; ShowLogo and totals handle an empty or null list.
+            Init();
 #pragma warning restore CS4014
         }
 
@@ -242,8 +239,7 @@ namespace LanveTro.App.ViewModel
 
         private void OnPropertyChangedShoppingCartItems()
         {
-            // Raised on the main thread because Refresh may run on the background task from the
-            // constructor.
+            // Raised on the main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
                 OnPropertyChanged(nameof(ShoppingCartItems));

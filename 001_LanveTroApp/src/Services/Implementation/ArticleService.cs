@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -28,17 +29,25 @@ namespace LanveTro.App.Services.Implementation
             => await GetAsync<Article>("supplier/" + brandCode.PathEncode() + "/" + supplierNumber.PathEncode());
 
         /// <summary>
-        /// Null when the server has no image for the article.
+        /// Null when the server has no image for the article, or the image cannot be fetched: the
+        /// article is then shown without it.
         /// </summary>
         public async Task<ImageSource> GetItemImage(string brandCode, string articleNumberSupplier)
         {
-            using (var response = await SendAsync(HttpMethod.Get, "itemimage/" + brandCode.PathEncode() + "/" + articleNumberSupplier.PathEncode(), null))
+            try
             {
-                if (response.StatusCode == HttpStatusCode.NotFound)
-                    return null;
-                response.EnsureSuccessStatusCode();
-                var image = await response.Content.ReadAsByteArrayAsync();
-                return ImageSource.FromStream(() => new MemoryStream(image));
+                using (var response = await SendAsync(HttpMethod.Get, "itemimage/" + brandCode.PathEncode() + "/" + articleNumberSupplier.PathEncode(), null))
+                {
+                    if (response.StatusCode == HttpStatusCode.NotFound)
+                        return null;
+                    response.EnsureSuccessStatusCode();
+                    var image = await response.Content.ReadAsByteArrayAsync();
+                    return ImageSource.FromStream(() => new MemoryStream(image));
+                }
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
     }

@@ -20,8 +20,8 @@ namespace LanveTro.App.Services.Implementation
             => await GetAsync<List<Part>>(brandCode.PathEncode() + "/" + deviceName.PathEncode());
 
         /// <summary>
-        /// Unlike the list lookup, the part code is not path-encoded.
+        /// The part code is path-encoded, as in the other lookups.
         /// </summary>
-        public async Task<Part> GetPartAsync(string partCode) => await GetAsync<Part>(partCode);
+        public async Task<Part> GetPartAsync(string partCode) => await GetAsync<Part>(partCode.PathEncode());
     }
 }

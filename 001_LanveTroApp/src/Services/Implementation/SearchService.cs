@@ -14,10 +14,9 @@ namespace LanveTro.App.Services.Implementation
         }
 
         /// <summary>
-        /// The search text is appended without URL encoding, so "&amp;", "#" or spaces change the
-        /// query the server receives.
+        /// The search text is encoded, so "&amp;", "#" or spaces reach the server as typed.
         /// </summary>
         public async Task<List<Article>> SearchAsync(string searchString)
-            => await GetAsync<List<Article>>("?searchValue=" + searchString);
+            => await GetAsync<List<Article>>("?searchValue=" + searchString.PathEncode());
     }
 }

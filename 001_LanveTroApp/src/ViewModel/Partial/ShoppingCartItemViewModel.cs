@@ -72,8 +72,15 @@ namespace LanveTro.App.ViewModel.Partial
 				return;
 
 			IsDeleting = true;
-			// If this call throws, IsDeleting stays true and later removals are ignored.
-			await _shopCartRepo.EmptyShoppingCartForItem(ArticleNumber);
+			try
+			{
+				await _shopCartRepo.EmptyShoppingCartForItem(ArticleNumber);
+			}
+			finally
+			{
+				// Also when the call throws, so that a later tap can remove the item.
+				IsDeleting = false;
+			}
 			try
 			{
 				// Failures in the analytics report are swallowed so they never undo or block the
@@ -83,7 +90,6 @@ namespace LanveTro.App.ViewModel.Partial
 					"RemoveFromCart", "Winkelwagen", "ProductAction", GAProductAction.ACTION_REMOVE.ToString());
 			}
 			catch { }
-			IsDeleting = false;
 		});
 	}
 }
