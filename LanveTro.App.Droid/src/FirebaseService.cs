@@ -15,11 +15,11 @@ namespace LanveTro.App.Droid
         /// <summary>
         /// Created on first request and then reused for later calls.
         /// </summary>
-        private static FirebaseService thisRef;
+        private static FirebaseService instance;
 
         public static FirebaseService GetFirebaseServiceInstance()
         {
-            return thisRef ?? (thisRef = new FirebaseService());
+            return instance ?? (instance = new FirebaseService());
         }
 
         /// <summary>
@@ -28,8 +28,8 @@ namespace LanveTro.App.Droid
         /// </summary>
         public static void Initialize(Context context)
         {
-            var myFirebaseAnalyticsRef = FirebaseAnalytics.GetInstance(context.ApplicationContext);
-            myFirebaseAnalyticsRef.SetAnalyticsCollectionEnabled(true);
+            var analytics = FirebaseAnalytics.GetInstance(context.ApplicationContext);
+            analytics.SetAnalyticsCollectionEnabled(true);
         }
 
         public void SendEvent(string eventId, IDictionary<string, string> parameters)

@@ -19,7 +19,7 @@ namespace LanveTro.App.Helpers
         {
             try
             {
-                if (await permissionService.AskForLocationServicePermision(pageModel) != PermissionStatus.Granted)
+                if (await permissionService.AskForLocationServicePermission(pageModel) != PermissionStatus.Granted)
                     return false;
 
                 var location = await Geolocation.GetLastKnownLocationAsync() ?? await Geolocation.GetLocationAsync();

@@ -134,7 +134,7 @@ namespace LanveTro.App.Page
                 PageExtensions.GetPageModel<ScannerPopupPageViewModel>(popupPage)
                 .Code = articleNumber;
 
-                    ((Xamarin.Forms.Page)popupPage).Disappearing += (sender2, e2) => 
+                    ((Xamarin.Forms.Page)popupPage).Disappearing += (s, e) => 
                     { 
                         Device.BeginInvokeOnMainThread(()=> { 
                             Zxing.IsAnalyzing = true; 

@@ -57,13 +57,13 @@ namespace LanveTro.App.Page
             _mc.Subscribe<ShoppingCartPageViewModel, string>(this, "BypassScannerForUWP",
                 async (sender, code) =>
                 {
-                    var invpage = this.GetPageAsNewInstance<ScannerPopupPageViewModel>();
+                    var popupPage = this.GetPageAsNewInstance<ScannerPopupPageViewModel>();
 
                     // first set the code to the viewmodel and BINDING CONTEXT of popup page
-                    invpage.GetPageModel().Code = code;
+                    popupPage.GetPageModel().Code = code;
 
                     // then push it
-                    await Navigation.PushPopupAsync((PopupPage)invpage, true);
+                    await Navigation.PushPopupAsync((PopupPage)popupPage, true);
                 });
 
             // Analytics is tracked each time the page appears, not only when it is first created.

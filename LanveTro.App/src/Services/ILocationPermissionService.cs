@@ -9,6 +9,6 @@ namespace LanveTro.App.Services
         /// <summary>
         /// Takes the page model so the request can be shown from that page.
         /// </summary>
-        Task<PermissionStatus> AskForLocationServicePermision(BasePageModel basePageModel);
+        Task<PermissionStatus> AskForLocationServicePermission(BasePageModel basePageModel);
     }
 }

@@ -234,7 +234,7 @@ namespace LanveTro.App.ViewModel
             _mc.Send<ArticleDetailPageViewModel>(this, "navLogin");
         });
         public NotifyTaskCompletion<Device> NavigateDevice { get => GetField<NotifyTaskCompletion<Device>>(); set => SetField(value); }
-        public ICommand NavigateToCar => new Command(async (o) =>
+        public ICommand NavigateToCart => new Command(async (o) =>
         {
             _mc.Send<ArticleDetailPageViewModel, Type>(this, "navToTab", typeof(ShoppingCartPageViewModel));
             await this.PopAllPopupAsync();
@@ -249,7 +249,7 @@ namespace LanveTro.App.ViewModel
             NavigateDevice = new NotifyTaskCompletion<Device>(LoadDeviceData(brandCode, deviceName));
             NavigateDevice.PropertyChanged += NavigateDevice_PropertyChanged;
         });
-        public ICommand NavigateToOrigional => new Command(async (o) =>
+        public ICommand NavigateToOriginal => new Command(async (o) =>
         {
             var art = await LoadArticleData(Article.ArticleNumberOriginal);
             await this.PushPopupAsync(this.GetPageAsNewInstance(), model => model.Article = art);

@@ -25,7 +25,7 @@ namespace LanveTro.App.ViewModel
         /// </summary>
         private const string DEFAULT_KIND = "Filteren";
         private readonly IDeviceService _deviceService;
-        public readonly IFirebaseConnect _firebaseConnect;
+        private readonly IFirebaseConnect _firebaseConnect;
 
         private bool doTrack;
 

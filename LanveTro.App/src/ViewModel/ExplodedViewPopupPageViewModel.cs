@@ -187,12 +187,12 @@ namespace LanveTro.App.ViewModel
 
         private string addNoTagsOverlay(ExplodedView explodedView)
         {
-            string s = "";
+            var overlayHtmlString = "";
             // "search&0" keeps the same two-part query shape as the tag links.
-            s += @"<a href=""partloader.html?search&0"" xlink:href=""partloader.html?search&0"">";
-            s += $@"<rect class=""v-image-map-overlay"" x=""0"" y=""0"" width=""{explodedView.Width}"" height=""{explodedView.Height}""/>";
-            s += "</a>";
-            return s;
+            overlayHtmlString += @"<a href=""partloader.html?search&0"" xlink:href=""partloader.html?search&0"">";
+            overlayHtmlString += $@"<rect class=""v-image-map-overlay"" x=""0"" y=""0"" width=""{explodedView.Width}"" height=""{explodedView.Height}""/>";
+            overlayHtmlString += "</a>";
+            return overlayHtmlString;
         }
     }
 }

@@ -268,12 +268,12 @@ namespace LanveTro.App.ViewModel
             NavigateDevice.PropertyChanged -= NavigateDevice_PropertyChanged;
             // The articles page is created fresh and receives the loaded device through VMAction
             // before the "navArticles" message is handled.
-            var mci = new MessageCenterNavHelper<ArticlesPageViewModel>()
+            var helper = new MessageCenterNavHelper<ArticlesPageViewModel>()
             {
                 VMAction = vm => vm.Device = NavigateDevice.Result,
                 Page = this.GetPageAsNewInstance<ArticlesPageViewModel>()
             };
-            _mc.Send(this, "navArticles", mci);
+            _mc.Send(this, "navArticles", helper);
             // All popups are closed after the navigation message is sent, so the detail popup does
             // not stay over the parts list.
             await this.PopAllPopupAsync();

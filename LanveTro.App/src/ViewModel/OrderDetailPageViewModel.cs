@@ -63,12 +63,12 @@ namespace LanveTro.App.ViewModel
 
             // The window runs to the last day of next month: on 10 March it ends on 30 April, on
             // 31 January it ends on 28 or 29 February.
-            var deliveryUntill = DateTime.Now.AddMonths(1);
-            var lastDayOfMonth = DateTime.DaysInMonth(deliveryUntill.Year, deliveryUntill.Month);
+            var deliveryUntil = DateTime.Now.AddMonths(1);
+            var lastDayOfMonth = DateTime.DaysInMonth(deliveryUntil.Year, deliveryUntil.Month);
             // Both ends are truncated to midnight, so the day-by-day loop in GetAvailableDates
             // compares whole dates against the no-delivery dates.
             _deliveryFrom = new DateTime(deliveryFrom.Year, deliveryFrom.Month, deliveryFrom.Day);
-            _deliveryUntil = new DateTime(deliveryUntill.Year, deliveryUntill.Month, lastDayOfMonth);
+            _deliveryUntil = new DateTime(deliveryUntil.Year, deliveryUntil.Month, lastDayOfMonth);
 
             // Dates can only be built once the no-delivery dates have arrived, so the picker list
             // is filled from the completion handler rather than here.
@@ -326,17 +326,17 @@ namespace LanveTro.App.ViewModel
         }
 
         /// <summary>
-        /// Returns every day from 'from' through 'untill' inclusive that has no entry marked as
+        /// Returns every day from 'from' through 'until' inclusive that has no entry marked as
         /// non-delivery; the first day kept is preselected. Requires NoDeliveryDates to have a
         /// result.
         /// </summary>
-        private List<PickerDateViewModel> GetAvailableDates(DateTime from, DateTime untill)
+        private List<PickerDateViewModel> GetAvailableDates(DateTime from, DateTime until)
         {
             var availableDates = new List<PickerDateViewModel>();
             var processDate = from;
             bool firstItem = true;
 
-            while (processDate.CompareTo(untill) <= 0)
+            while (processDate.CompareTo(until) <= 0)
             {
                 // Filter deliverable date values
                 if (NoDeliveryDates.Result.Where(d => !d.DeliveryDate).All(d => d.Date.CompareTo(processDate) != 0))

@@ -173,7 +173,7 @@ namespace LanveTro.App.ViewModel
             // The length of the selected part's code is passed to each article row as
             // MaxPartLength.
             int longestPartLength = SelectedItem?.Part?.Code?.Length ?? 0;
-            List<ArticleViewModel> SortedAndPartNumber = new List<ArticleViewModel>();
+            List<ArticleViewModel> sortedArticleVMs = new List<ArticleViewModel>();
             if (Articles != null || Articles.Result.Any())
             {
                 foreach (var article in Articles.Result)
@@ -191,16 +191,16 @@ namespace LanveTro.App.ViewModel
                         PartNumber = article.PartNumber, ShowPartNumber = true
                     };
 
-                    SortedAndPartNumber.Add(articleVM);
+                    sortedArticleVMs.Add(articleVM);
                 }
 
                 // Natural ordering puts part numbers in numeric order, for example "2" before
                 // "10".
-                SortedAndPartNumber.Sort(p => p.PartNumber,
+                sortedArticleVMs.Sort(p => p.PartNumber,
                     new NaturalComparer(CultureInfo.CurrentCulture));
             }
 
-            ArticleVMs = SortedAndPartNumber;
+            ArticleVMs = sortedArticleVMs;
         }
 
         private async Task<List<Article>> LoadArticleData()

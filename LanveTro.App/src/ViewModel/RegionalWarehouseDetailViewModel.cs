@@ -20,7 +20,7 @@ namespace LanveTro.App.ViewModel
         private readonly ICredentialStore _cs;
         private readonly IFirebaseConnect _firebaseConnect;
         private readonly IExternalMaps _maps;
-        private bool ArticlerNumberIsSet;
+        private bool articleNumberIsSet;
         private bool doTrack;
 
         public RegionalWarehouseDetailViewModel(ICredentialStore cs, IFirebaseConnect firebaseConnect, IConfig config, IExternalMaps maps)
@@ -46,7 +46,7 @@ namespace LanveTro.App.ViewModel
 
                 // Marks that ArticleNumber was assigned at all, even to null, so the page event
                 // can tell "no article" apart from "not yet initialised".
-                ArticlerNumberIsSet = true;
+                articleNumberIsSet = true;
                 TryTrackGA();
             }
         }
@@ -170,7 +170,7 @@ namespace LanveTro.App.ViewModel
         /// </summary>
         private void TryTrackGA()
         {
-            if (ArticlerNumberIsSet && doTrack && RegionalWarehouse != null)
+            if (articleNumberIsSet && doTrack && RegionalWarehouse != null)
             {
                 if (ArticleNumber != null)
                 {

@@ -174,12 +174,12 @@ namespace LanveTro.App.ViewModel
             var coordinate = CurrentPosition?.Result;
             if (coordinate != null)
             {
-                foreach (var this_store in RegionalWarehouses)
+                foreach (var regionalWarehouse in RegionalWarehouses)
                 {
-                    this_store.CalculateAndSetDistance(coordinate);
+                    regionalWarehouse.CalculateAndSetDistance(coordinate);
                     // With an article, the central warehouse hides its distance since stock there
                     // is not about a nearby counter.
-                    this_store.ShowDistance = this_store.Code != _config.CentralMagazineCode || string.IsNullOrEmpty(ArticleNumber);
+                    regionalWarehouse.ShowDistance = regionalWarehouse.Code != _config.CentralMagazineCode || string.IsNullOrEmpty(ArticleNumber);
                 }
 
                 // Central warehouse first, then by distance with unknown distances counted as

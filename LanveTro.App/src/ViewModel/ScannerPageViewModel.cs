@@ -73,8 +73,8 @@ namespace LanveTro.App.ViewModel
 
         public async Task NavigateToArticle(Article article)
         {
-            var currentPage = this.GetPageAsNewInstance<ArticleDetailPageViewModel>();
-            await this.PushPageAsync(currentPage, (model) =>
+            var page = this.GetPageAsNewInstance<ArticleDetailPageViewModel>();
+            await this.PushPageAsync(page, (model) =>
             {
                 model.Article = article;
             }, Device.RuntimePlatform != Device.UWP);

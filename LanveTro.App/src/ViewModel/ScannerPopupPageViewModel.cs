@@ -302,7 +302,7 @@ namespace LanveTro.App.ViewModel
                     // This handler stays attached and runs on every PropertyChanged of the task.
                     // Each run with a found article starts a new cart retrieval; a code that
                     // matches nothing leaves the not-found state.
-                    Article.PropertyChanged += (e, a) =>
+                    Article.PropertyChanged += (sender, args) =>
                     {
                         if (Article.Result == null) return;
                         ShoppingCartItemRetriever = new NotifyTaskCompletion<ShoppingCartItem>(

@@ -64,10 +64,10 @@ namespace LanveTro.App.ViewModel
                                                               async sender => { await Refresh(); });
             _mc.Subscribe<ShoppingCartRepository>(this,
                                                               "shoppingCartUpdated",
-                                                              sender => { ShoppingCart_PropertyChanged(); });
+                                                              sender => { UpdateShoppingCartItems(); });
             _mc.Subscribe<OrderDetailPageViewModel>(this,
                                                               "OrderPlaced",
-                                                              (vm) => { ShoppingCart_PropertyChanged(); });
+                                                              (vm) => { UpdateShoppingCartItems(); });
 
 
             await Refresh();
@@ -200,7 +200,7 @@ namespace LanveTro.App.ViewModel
                 // either way.
                 if (await _shopCartRepo.Refresh())
                 {
-                    ShoppingCart_PropertyChanged();
+                    UpdateShoppingCartItems();
                 }
             }
             OnPropertyChanged(nameof(CanNotOrderAndRequestOrder));
@@ -250,7 +250,7 @@ namespace LanveTro.App.ViewModel
             });
         }
 
-        private void ShoppingCart_PropertyChanged()
+        private void UpdateShoppingCartItems()
         {
             //Get new shoppingcartitems which articles arent null
             var newShoppingCartItems = _shopCartRepo.ShoppingCart.ShoppingCartItems.Where(s => s.Article != null);

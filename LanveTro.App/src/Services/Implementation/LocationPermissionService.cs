@@ -10,7 +10,7 @@ namespace LanveTro.App.Services.Implementation
     /// </summary>
     class LocationPermissionService : ILocationPermissionService
     {
-        public async Task<PermissionStatus> AskForLocationServicePermision(BasePageModel basePageModel)
+        public async Task<PermissionStatus> AskForLocationServicePermission(BasePageModel basePageModel)
         {
             var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
             if (status == PermissionStatus.Granted)
