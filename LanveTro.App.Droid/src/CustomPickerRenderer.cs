@@ -2,7 +2,6 @@ using Android.Content;
 using LanveTro.App.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ResolutionGroupName = Xamarin.Forms.ExportRendererAttribute;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Android.Views;
@@ -20,7 +19,7 @@ namespace LanveTro.App.Droid
             // Control or Element can be null while the renderer is detached, so the background is
             // only replaced when both exist.
             if (Control != null && Element != null)
-                Control.Background = (Drawable)AddPickerStyles("arrow_down");
+                Control.Background = AddPickerStyles("arrow_down");
         }
         public LayerDrawable AddPickerStyles(string imagePath)
         {

@@ -2,7 +2,6 @@ using LanveTro.App.Droid;
 using LanveTro.App.Page;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android.AppCompat;
-using ResolutionGroupName = Xamarin.Forms.ExportRendererAttribute;
 using AndroidX.DrawerLayout.Widget;
 using Android.Content;
 using Android.OS;
@@ -33,9 +32,9 @@ namespace LanveTro.App.Droid
 
             if (e.NewElement != null)
             {
-                if (e.NewElement is MasterPage)
+                if (e.NewElement is MasterPage masterPage)
                 {
-                    _masterPage = (MasterPage)e.NewElement;
+                    _masterPage = masterPage;
                 }
             }
         }

@@ -4,7 +4,6 @@ using Android.Webkit;
 using LanveTro.App.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ResolutionGroupName = Xamarin.Forms.ExportRendererAttribute;
 using AView = Android.Views.View;
 
 [assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(CustomWebViewRenderer))]

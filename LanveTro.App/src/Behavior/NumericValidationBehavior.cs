@@ -42,7 +42,7 @@ namespace LanveTro.App.Behavior
         private void OnEntryTextChanged(object sender, TextChangedEventArgs args)
         {
             // Null or empty text fails to parse and therefore counts as invalid.
-            IsValid = Double.TryParse(args.NewTextValue, out var result);
+            IsValid = Double.TryParse(args.NewTextValue, out _);
 
             ((Entry)sender).TextColor = IsValid ? Color.Default : Color.Red;
         }

@@ -45,9 +45,9 @@ namespace LanveTro.App.Page
         /// </summary>
         private void SetImageHeight(object sender = null, EventArgs e = null)
         {
-            var temp = Height - 150;
+            var maxHeight = Height - 150;
             var height = 405d;
-            height = height > temp ? temp : height;
+            height = height > maxHeight ? maxHeight : height;
             ProductImage.HeightRequest = height;
             ProductImage.WidthRequest = Width;
             NoProductImage.HeightRequest = height;

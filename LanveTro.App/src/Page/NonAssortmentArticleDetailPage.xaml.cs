@@ -37,11 +37,10 @@ namespace LanveTro.App.Page
             var maxHeight = Height - 150;
             var height = 405 > maxHeight ? maxHeight : 405;
 
-            var width = Width;
-            ProductImage.HeightRequest = (double) height;
-            ProductImage.WidthRequest = width;
-            NoProductImage.HeightRequest = (double) height;
-            NoProductImage.WidthRequest = width;
+            ProductImage.HeightRequest = height;
+            ProductImage.WidthRequest = Width;
+            NoProductImage.HeightRequest = height;
+            NoProductImage.WidthRequest = Width;
         }
     }
 }

@@ -129,10 +129,9 @@ namespace LanveTro.App.Page
             _mc.Subscribe<ScannerPageViewModel, string>(this, "ShowPopup", (sender, articleNumber) =>
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var popupPage = PageExtensions.GetPageAsNewInstance<ScannerPopupPageViewModel>(this);
+                var popupPage = this.GetPageAsNewInstance<ScannerPopupPageViewModel>();
 
-                PageExtensions.GetPageModel<ScannerPopupPageViewModel>(popupPage)
-                .Code = articleNumber;
+                popupPage.GetPageModel().Code = articleNumber;
 
                     ((Xamarin.Forms.Page)popupPage).Disappearing += (s, e) => 
                     { 
@@ -156,8 +155,7 @@ namespace LanveTro.App.Page
             {
                 // Whether the flash button shows can change after construction, depending on the
                 // config.
-                var showFlashLight = await _config.HasFlashLight();
-                overlay.ShowFlashButton = showFlashLight;
+                overlay.ShowFlashButton = await _config.HasFlashLight();
 
             });
 

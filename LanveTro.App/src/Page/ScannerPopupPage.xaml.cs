@@ -43,9 +43,9 @@ namespace LanveTro.App.Page
             if (e.NewTextValue == null) return;
             for (var i = 0; i < e.NewTextValue.Length; i++)
             {
-                // Only '0' to '9' (char codes 48 to 57) are allowed. Any other character, such as
-                // a minus, decimal point or space, restores the previous text. Empty text passes.
-                if (e.NewTextValue[i] < 48 || e.NewTextValue[i] > 57)
+                // Only '0' to '9' are allowed. Any other character, such as a minus, decimal point
+                // or space, restores the previous text. Empty text passes.
+                if (e.NewTextValue[i] < '0' || e.NewTextValue[i] > '9')
                 {
                     ItemAmount.Text = e.OldTextValue;
                     return;

@@ -32,7 +32,7 @@ namespace LanveTro.App.Repository
             {
                 Uri = _service.Get(articleNumber, size),
                 CachingEnabled = true,
-                CacheValidity = (size == default(ImageSize)) ? new TimeSpan(2, 0, 0, 0) : new TimeSpan(0, 0, 5, 0)
+                CacheValidity = (size == ImageSize.small) ? new TimeSpan(2, 0, 0, 0) : new TimeSpan(0, 0, 5, 0)
             };
         }
     }

@@ -18,7 +18,7 @@ namespace LanveTro.App.UIElement
 			Priority = 1;
 			// The messenger comes from the shared container because the toolbar item is built
 			// without constructor injection.
-			_mc = ((IComponentContext)ConfigBase.Container).Resolve<IMessagingCenter>();
+			_mc = ConfigBase.Container.Resolve<IMessagingCenter>();
 			Clicked += MenuToolBarItem_Clicked;
         }
 

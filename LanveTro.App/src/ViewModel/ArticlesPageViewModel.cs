@@ -104,7 +104,7 @@ namespace LanveTro.App.ViewModel
                         {
                             // Non-assortment articles open a different detail popup. The popup
                             // gets the same "brandcode - name" device label.
-                            var page = PageModelExtensions.GetPageAsNewInstance<NonAssortmentArticleDetailPageViewModel>(this);
+                            var page = this.GetPageAsNewInstance<NonAssortmentArticleDetailPageViewModel>();
                             await this.PushPopupAsync(page, (vm) =>
                             {
                                 vm.SelectedDeviceItem = Device.BrandCode + " - " + Device.Name;
@@ -116,7 +116,7 @@ namespace LanveTro.App.ViewModel
                         }
                         else
                         {
-                            var page = PageModelExtensions.GetPageAsNewInstance<ArticleDetailPageViewModel>(this);
+                            var page = this.GetPageAsNewInstance<ArticleDetailPageViewModel>();
                             await this.PushPopupAsync(page, (vm) =>
                             {
                                 vm.SelectedDeviceItem = Device.BrandCode + " - " + Device.Name;
@@ -141,7 +141,7 @@ namespace LanveTro.App.ViewModel
             {
                 return new Command(async o =>
                 {
-                    var page = PageModelExtensions.GetPageAsNewInstance<ErrorsPageViewModel>(this);
+                    var page = this.GetPageAsNewInstance<ErrorsPageViewModel>();
                     await this.PushPageAsync(page, (vm) =>
                     {
                         vm.Device = Device;
@@ -227,8 +227,7 @@ namespace LanveTro.App.ViewModel
                 // service directly.
                 await _auth.TryLoginIfExpired();
 
-                var t = await _articleService.GetArticlesAsync(brandCode, deviceName);
-                return t;
+                return await _articleService.GetArticlesAsync(brandCode, deviceName);
             }
             catch (Exception)
             {
@@ -242,8 +241,7 @@ namespace LanveTro.App.ViewModel
         {
             try
             {
-                var t = await _partService.GetPartsAsync(brandCode, deviceName);
-                return t;
+                return await _partService.GetPartsAsync(brandCode, deviceName);
             }
             catch (Exception)
             {
@@ -254,7 +252,7 @@ namespace LanveTro.App.ViewModel
         private async Task NavigateToPart(PickerPartViewModel o)
         {
             //While loop that will capture the articles, even when the call of the articles takes longer than the call of the parts.
-            var page = PageModelExtensions.GetPageAsNewInstance<PartsPageViewModel>(this);
+            var page = this.GetPageAsNewInstance<PartsPageViewModel>();
 
             // Polls every 10 ms until the articles finish. A load that ends in an error, or a
             // Result that stays null, keeps this loop waiting.

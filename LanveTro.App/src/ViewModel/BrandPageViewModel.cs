@@ -79,7 +79,7 @@ namespace LanveTro.App.ViewModel
 
                     var device = o as Device;
 
-                    var page = PageModelExtensions.GetPageAsNewInstance<ArticlesPageViewModel>(this);
+                    var page = this.GetPageAsNewInstance<ArticlesPageViewModel>();
                     await this.PushPageAsync(page, pm =>
                     {
                         pm.Device = device;
@@ -140,9 +140,9 @@ namespace LanveTro.App.ViewModel
         {
             try
             {
-                var t = await _deviceService.GetDevicesAsync(brandCode);
+                var devices = await _deviceService.GetDevicesAsync(brandCode);
 
-                return t.OrderBy(b => b.Name).ToList();
+                return devices.OrderBy(b => b.Name).ToList();
             }
             catch (Exception)
             {

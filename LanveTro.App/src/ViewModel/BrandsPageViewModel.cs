@@ -94,9 +94,9 @@ namespace LanveTro.App.ViewModel
         {
             try
             {
-                var t = await _brandService.GetBrandsAsync();
+                var brands = await _brandService.GetBrandsAsync();
 
-                return t.OrderBy(b => b.Name).ToList();
+                return brands.OrderBy(b => b.Name).ToList();
             }
             catch (Exception)
             {

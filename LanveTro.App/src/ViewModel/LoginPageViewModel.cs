@@ -38,8 +38,7 @@ namespace LanveTro.App.ViewModel
                         // one.
                         _config.Settings.AddOrUpdateValue("LoginSkipped", true);
                         _config.Settings.AddOrUpdateValue("CurrentAppVersion", _config.Version);
-                        var masterDetailPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
-                        Application.Current.MainPage = masterDetailPage;
+                        Application.Current.MainPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
                     }
                 );
             }
@@ -67,8 +66,7 @@ namespace LanveTro.App.ViewModel
                         // The version is stored after a login as after a skip, so the next start
                         // shows the login page only after a version change.
                         _config.Settings.AddOrUpdateValue("CurrentAppVersion", _config.Version);
-                        var masterDetailPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
-                        Application.Current.MainPage = masterDetailPage;
+                        Application.Current.MainPage = this.GetPageAsNewInstance<MasterPageViewModel>() as Xamarin.Forms.Page;
                     }
                 });
 

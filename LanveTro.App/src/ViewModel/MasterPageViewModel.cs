@@ -20,7 +20,7 @@ namespace LanveTro.App.ViewModel
             regionalWarehousesPageViewModel.ArticleNumber = null;
             TabPages = new List<BasePageModel>
             {
-                ConfigBase.Container.Resolve<BrandsPageViewModel>() as BasePageModel,
+                ConfigBase.Container.Resolve<BrandsPageViewModel>(),
                 ConfigBase.Container.Resolve<ShoppingCartPageViewModel>(),
                 regionalWarehousesPageViewModel,
                 ConfigBase.Container.Resolve<SettingsPageViewModel>(),

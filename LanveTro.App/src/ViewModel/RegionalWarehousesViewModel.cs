@@ -123,9 +123,7 @@ namespace LanveTro.App.ViewModel
         public async Task<List<RegionalWarehouse>> LoadData(string articleNumber)
         {
             await _auth.TryLoginIfExpired();
-            var regionalWarehouses = await _regionalWarehouseService.GetAsync(articleNumber);
-
-            return regionalWarehouses;
+            return await _regionalWarehouseService.GetAsync(articleNumber);
         }
 
         public void VMOnAppearing()

@@ -13,15 +13,14 @@ namespace LanveTro.App.Services.Implementation
 		}
 
 		/// <summary>
-		/// Only the value 0 maps to "klein"; any other size, including unknown enum values, asks
-		/// for "groot".
+		/// Only small maps to "klein"; any other size, including unknown enum values, asks for
+		/// "groot".
 		/// </summary>
 		public Uri Get(string articleNumber, ImageSize size = ImageSize.small)
 		{
 			// Only a URI is built here and no request is sent. An article number is inserted
 			// without encoding.
-			var imageUri = GetUri($"{articleNumber}?size={((int)size == 0 ? "klein" : "groot")}");
-			return imageUri;
+			return GetUri($"{articleNumber}?size={(size == ImageSize.small ? "klein" : "groot")}");
 		}
 	}
 }
