@@ -19,7 +19,7 @@ namespace LanveTro.Tests
     public class JobTests
     {
         [Fact]
-        public void Job01_StartShowsLoginFirstThenMasterPageWithFourTabsOnceALoginIsStored()
+        public void StartShowsLoginFirstThenMasterPageWithFourTabsOnceALoginIsStored()
         {
             string device;
             using (var first = new AppSession())
@@ -37,7 +37,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job02_LoginStoresTheCredentialsWithEncryptedPasswordAndRightsThenShowsMasterPage()
+        public void LoginStoresTheCredentialsWithEncryptedPasswordAndRightsThenShowsMasterPage()
         {
             using var s = new AppSession();
             s.LogIn(Application.Current.MainPage, "123456", "1", "welkom01");
@@ -52,7 +52,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job03_ContinueWithoutLoginShowsMasterPageAndIsRememberedAtTheNextStart()
+        public void ContinueWithoutLoginShowsMasterPageAndIsRememberedAtTheNextStart()
         {
             string device;
             using (var first = new AppSession())
@@ -68,7 +68,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job04_BrandsTabListsTheBrandsByNameAndATapOpensTheBrand()
+        public void BrandsTabListsTheBrandsByNameAndATapOpensTheBrand()
         {
             using var s = LoggedIn();
             var brands = s.Top<BrandsPage>(0);
@@ -81,7 +81,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job05_BrandPageListsDevicesByNameFiltersByKindAndOpensADevice()
+        public void BrandPageListsDevicesByNameFiltersByKindAndOpensADevice()
         {
             using var s = LoggedIn();
             var page = OpenBrand(s, "Atlanta");
@@ -99,7 +99,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job06_DeviceArticlesAreGroupedAndOpenDetailPartsAndErrorCodes()
+        public void DeviceArticlesAreGroupedAndOpenDetailPartsAndErrorCodes()
         {
             using var s = LoggedIn();
             var page = OpenDevice(s, "Atlanta", "OV600");
@@ -124,7 +124,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job07_PartsPageShowsThePartsArticlesInNaturalPartNumberOrderAndTheExplodedViewButton()
+        public void PartsPageShowsThePartsArticlesInNaturalPartNumberOrderAndTheExplodedViewButton()
         {
             using var s = LoggedIn();
             var articles = OpenDevice(s, "Atlanta", "OV600");
@@ -142,7 +142,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job08_ExplodedViewLinksEachTagToItsArticleAndAlertsForAnUnknownNumber()
+        public void ExplodedViewLinksEachTagToItsArticleAndAlertsForAnUnknownNumber()
         {
             using var s = LoggedIn();
             var popup = OpenExplodedView(s);
@@ -159,7 +159,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job09_ErrorCodesAreOrderedByCodeAndATapSelectsAndASecondTapClears()
+        public void ErrorCodesAreOrderedByCodeAndATapSelectsAndASecondTapClears()
         {
             using var s = LoggedIn();
             var articles = OpenDevice(s, "Atlanta", "OV600");
@@ -179,7 +179,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job10_ArticleDetailLoadsTheFullArticleAndAddsItToTheCartAndChangesItsQuantity()
+        public void ArticleDetailLoadsTheFullArticleAndAddsItToTheCartAndChangesItsQuantity()
         {
             using var s = LoggedIn();
             var detail = OpenArticle(s, "100200");
@@ -203,7 +203,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job11_NonAssortmentArticleShowsItsImageAndDiscontinuedMarkAndOpensItsDevice()
+        public void NonAssortmentArticleShowsItsImageAndDiscontinuedMarkAndOpensItsDevice()
         {
             using var s = LoggedIn();
             var articles = OpenDevice(s, "Atlanta", "OV600");
@@ -222,7 +222,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job12_SearchPopupGroupsServiceAndRegularArticlesAndOpensAResult()
+        public void SearchPopupGroupsServiceAndRegularArticlesAndOpensAResult()
         {
             using var s = LoggedIn();
             s.Do(() => s.Top<BrandsPage>(0).ToolbarItems.Single(t => t.Text == "Zoeken").Command.Execute(null));
@@ -252,7 +252,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job13_AScannedCodeIsSearchedInAPopupThatAddsItToTheCartOrSaysNotFound()
+        public void AScannedCodeIsSearchedInAPopupThatAddsItToTheCartOrSaysNotFound()
         {
             using var s = LoggedIn();
             s.SelectTab(1);
@@ -284,7 +284,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job14_CartShowsTheServersCartWithTermsPricesRemovesLinesAndMovesToTheWebshop()
+        public void CartShowsTheServersCartWithTermsPricesRemovesLinesAndMovesToTheWebshop()
         {
             using var s = new AppSession();
             AppSession.AddToServerCart("100200", 2);
@@ -316,7 +316,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job15_OrderIsPlacedForTheDefaultAddressAndFirstDeliverableDateThenTheCartEmpties()
+        public void OrderIsPlacedForTheDefaultAddressAndFirstDeliverableDateThenTheCartEmpties()
         {
             using var s = new AppSession();
             AppSession.AddToServerCart("100200", 2);
@@ -335,7 +335,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job16_CountersListTheCentralOneFirstOpenADetailAndShowStockForAnArticle()
+        public void CountersListTheCentralOneFirstOpenADetailAndShowStockForAnArticle()
         {
             using var s = LoggedIn();
             s.SelectTab(2);
@@ -362,7 +362,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job17_CounterDetailShowsTheNumberForTodayAndOpensTheRouteInTheMapsApp()
+        public void CounterDetailShowsTheNumberForTodayAndOpensTheRouteInTheMapsApp()
         {
             using var s = LoggedIn();
             s.SelectTab(2);
@@ -382,7 +382,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job18_AccountShowsTheLoginNoticesOnceAndLogsOff()
+        public void AccountShowsTheLoginNoticesOnceAndLogsOff()
         {
             using var s = LoggedIn();
             s.SelectTab(3);
@@ -407,7 +407,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job19_NoConnectionPopupShowsWhenTheConnectionDropsAndClosesWhenItReturns()
+        public void NoConnectionPopupShowsWhenTheConnectionDropsAndClosesWhenItReturns()
         {
             using var s = LoggedIn();
             var connectivity = (Plugin.Connectivity.ConnectivityImplementation)Plugin.Connectivity.CrossConnectivity.Current;
@@ -421,7 +421,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job20_ScreenAndActionEventsReachFirebaseAnalytics()
+        public void ScreenAndActionEventsReachFirebaseAnalytics()
         {
             using var s = new AppSession();
             AppSession.AddToServerCart("100230", 1);
@@ -441,7 +441,7 @@ namespace LanveTro.Tests
         }
 
         [Fact]
-        public void Job21_AndroidHeadReadsItsManifestToastsGivesBackPressesToPopupsAndRenders()
+        public void AndroidHeadReadsItsManifestToastsGivesBackPressesToPopupsAndRenders()
         {
             using var s = LoggedIn();
             var config = DependencyService.Get<LanveTro.App.Helpers.IConfig>();
