@@ -53,7 +53,7 @@ namespace LanveTro.App.Droid
 
         string IConfig.FeedbackMailAddress => base.FeedbackMailAddress;
 
-        string IConfig.CentralMagazineCode => base.CentralMagazineCode;
+        string IConfig.CentralWarehouseCode => base.CentralWarehouseCode;
 
         ApplicationMode IConfig.CurrentApplicationMode => base.CurrentApplicationMode;
 

@@ -56,7 +56,7 @@ namespace LanveTro.App.Helpers
 
         public string FeedbackMailAddress => "app-feedback@lanvetro.example";
 
-        public string CentralMagazineCode => "CM";
+        public string CentralWarehouseCode => "CM";
 
         public ISettings Settings => CrossSettings.Current;
 

@@ -17,7 +17,7 @@ namespace LanveTro.App.Helpers
         string Version { get; }
         bool IsProduction { get; }
         string FeedbackMailAddress { get; }
-        string CentralMagazineCode { get; }
+        string CentralWarehouseCode { get; }
         /// <summary>
         /// Returns whether the native request could be carried out.
         /// </summary>

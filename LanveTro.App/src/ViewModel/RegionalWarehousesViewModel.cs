@@ -177,13 +177,13 @@ namespace LanveTro.App.ViewModel
                     regionalWarehouse.CalculateAndSetDistance(coordinate);
                     // With an article, the central warehouse hides its distance since stock there
                     // is not about a nearby counter.
-                    regionalWarehouse.ShowDistance = regionalWarehouse.Code != _config.CentralMagazineCode || string.IsNullOrEmpty(ArticleNumber);
+                    regionalWarehouse.ShowDistance = regionalWarehouse.Code != _config.CentralWarehouseCode || string.IsNullOrEmpty(ArticleNumber);
                 }
 
                 // Central warehouse first, then by distance with unknown distances counted as
                 // 99999 km so they sort last, then by name.
                 RegionalWarehouses = RegionalWarehouses
-                    .OrderByDescending(r => r.Code == _config.CentralMagazineCode)
+                    .OrderByDescending(r => r.Code == _config.CentralWarehouseCode)
                     .ThenBy(r => r.DistanceInKilometers.GetValueOrDefault(99999))
                     .ThenBy(r => r.Name)
                     .ToList();
